@@ -29,9 +29,9 @@ namespace ZaldeDex
                 // Only the path is required; a missing second argument falls back to Czech, so the
                 // host may pass just the path.
                 if(args.Count() < 2)
-                    Application.Run(new PhotoUploader(args[0].ToString(), "cs-CZ"));
+                    Application.Run(new PhotoUploader(args[0], "cs-CZ"));
                 else
-                    Application.Run(new PhotoUploader(args[0].ToString(), args[1].ToString()));
+                    Application.Run(new PhotoUploader(args[0], args[1]));
             }
         }
     }
